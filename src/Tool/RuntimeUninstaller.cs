@@ -18,6 +18,7 @@ namespace BrilaLix.hyperDroid.Tool
     public class RuntimeUninstaller
     {
         const int CSIDL_COMMON_DESKTOPDIRECTORY = 0x0019;
+        const int MAX_PATH = 260;
 
         [DllImport("shell32.dll")]
         private static extern int SHGetFolderPath(IntPtr hwndOwner, int nFolder, IntPtr hToken, uint dwFlags, [Out] System.Text.StringBuilder pszPath);
@@ -119,7 +120,7 @@ namespace BrilaLix.hyperDroid.Tool
 
         public static string GetFolderFullPath(int CSIDL)
         {
-            var sb = new System.Text.StringBuilder();
+            var sb = new System.Text.StringBuilder(MAX_PATH);
             // The result is ignored; on failure the builder stays empty and the shortcut paths
             // fall back to bare file names.
             SHGetFolderPath(IntPtr.Zero, CSIDL, IntPtr.Zero, 0, sb);
