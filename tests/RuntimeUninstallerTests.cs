@@ -17,14 +17,14 @@ public class RuntimeUninstallerTests
     static readonly string root = Path.Combine(Path.GetTempPath(), "hd-tests-" + Guid.NewGuid().ToString("N"));
     static readonly string[] images = { "kernel.elf", "root.fs", "prebundled.fs", "initrd.img" };
     static readonly string LogFile = Path.Combine(root, "user", "BrilaLix", "HD-RuntimeUninstaller.log");
-    static readonly RegistryKey baseKey;
+    // Opened each time: under Mono, Main closing its handle voids every other one.
+    static RegistryKey baseKey { get { return Registry.LocalMachine.CreateSubKey(Strings.RegBasePath); } }
 
     static RuntimeUninstallerTests()
     {
         // Set before the registry is first touched: Mono keeps HKLM under this folder.
         Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(root, "registry"));
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "user"));
-        baseKey = Registry.LocalMachine.CreateSubKey(Strings.RegBasePath);
     }
 
     // Lays out an installed copy with its Android images and registry entries; returns its folder.
@@ -121,11 +121,13 @@ public class RuntimeUninstallerTests
     public void CaughtFailuresAreLoggedAndTheUninstallEnds()
     {
         Install(1); // nothing listens on port 1
+        baseKey.DeleteValue("DataDir");
 
         List<string> texts = Run(DialogResult.Yes, DialogResult.OK);
 
         string log = File.ReadAllText(LogFile);
         Assert.Contains("ERROR Failed to quit BrilaLix", log);
+        Assert.Contains("ERROR Failed to delete Android images", log);
         Assert.Contains("ERROR Failed to move/delete shortcut", log);
         Assert.Contains("ERROR Failed to send sys tray visibility request", log);
         Assert.False(EntryExists());

@@ -61,15 +61,20 @@ namespace BrilaLix.hyperDroid.Tool
                 Logger.Error("Failed to quit BrilaLix. err: " + ex.ToString());
             }
 
-            // This read and the deletes sit outside any try, so an exception here reaches the
-            // unhandled handler, which exits with code 0.
-            string dataDir = (string)baseKey.GetValue("DataDir");
-            // File.Delete does not throw when the file is already gone, so a repeat run gets past
-            // these lines.
-            File.Delete(Path.Combine(dataDir, "Android\\kernel.elf"));
-            File.Delete(Path.Combine(dataDir, "Android\\root.fs"));
-            File.Delete(Path.Combine(dataDir, "Android\\prebundled.fs"));
-            File.Delete(Path.Combine(dataDir, "Android\\initrd.img"));
+            try
+            {
+                string dataDir = (string)baseKey.GetValue("DataDir");
+                // File.Delete does not throw when the file is already gone, so a repeat run gets
+                // past these lines.
+                File.Delete(Path.Combine(dataDir, "Android\\kernel.elf"));
+                File.Delete(Path.Combine(dataDir, "Android\\root.fs"));
+                File.Delete(Path.Combine(dataDir, "Android\\prebundled.fs"));
+                File.Delete(Path.Combine(dataDir, "Android\\initrd.img"));
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Failed to delete Android images. err: " + ex.ToString());
+            }
 
             try
             {
@@ -94,11 +99,12 @@ namespace BrilaLix.hyperDroid.Tool
 
             Logger.Info("Removing uninstall runtime entry...");
             RegistryKey uninstall = Registry.LocalMachine.CreateSubKey(Strings.UninstallKey);
-            uninstall.DeleteSubKeyTree(Strings.RuntimeDisplayName);
+            uninstall.DeleteSubKeyTree(Strings.RuntimeDisplayName, false);
             uninstall.Close();
             // Runs only after the uninstall entry is removed; a failure there leaves InstallType
             // unchanged.
             baseKey.SetValue("InstallType", "uninstalled");
+            baseKey.Close();
 
             try
             {
@@ -150,8 +156,7 @@ namespace BrilaLix.hyperDroid.Tool
             {
                 Logger.Error("Unhandled Exception:");
                 Logger.Error(evt.Exception.ToString());
-                // Exits with 0, so callers cannot tell a crash from a normal finish by exit code.
-                Environment.Exit(0);
+                Environment.Exit(1);
             };
 
             // CatchException routes UI thread errors to the ThreadException handler above.
@@ -160,7 +165,7 @@ namespace BrilaLix.hyperDroid.Tool
             {
                 Logger.Error("Unhandled Exception:");
                 Logger.Error(evt.ExceptionObject.ToString());
-                Environment.Exit(0);
+                Environment.Exit(1);
             };
         }
     }
