@@ -140,9 +140,9 @@ namespace BrilaLix.hyperDroid.Tool
             {
                 string installDir = (string)baseKey.GetValue("InstallDir");
                 string agentFile = Path.Combine(installDir, "HD-Agent.exe");
-                Process quitProc = new Process();
-                quitProc.StartInfo.FileName = agentFile;
-                quitProc.Start();
+                Process agentProc = new Process();
+                agentProc.StartInfo.FileName = agentFile;
+                agentProc.Start();
             }
             catch (Exception ex)
             {
