@@ -21,7 +21,7 @@ namespace BrilaLix.hyperDroid.Tool
         const int MAX_PATH = 260;
 
         [DllImport("shell32.dll")]
-        private static extern int SHGetFolderPath(IntPtr hwndOwner, int nFolder, IntPtr hToken, uint dwFlags, [Out] System.Text.StringBuilder pszPath);
+        private static extern int SHGetFolderPath(IntPtr hwndOwner, int nFolder, IntPtr hToken, uint dwFlags, [Out] StringBuilder pszPath);
 
         public static int Main(string[] args)
         {
@@ -126,7 +126,7 @@ namespace BrilaLix.hyperDroid.Tool
 
         public static string GetFolderFullPath(int CSIDL)
         {
-            var sb = new System.Text.StringBuilder(MAX_PATH);
+            var sb = new StringBuilder(MAX_PATH);
             // The result is ignored; on failure the builder stays empty and the shortcut paths
             // fall back to bare file names.
             SHGetFolderPath(IntPtr.Zero, CSIDL, IntPtr.Zero, 0, sb);
