@@ -86,10 +86,10 @@ namespace BrilaLix.hyperDroid.Tool
 
                 string startShortcut = Strings.StartLauncherShortcutName + ".lnk";
                 string startShortcutPath = Path.Combine(commonDesktopFolder, startShortcut);
-                string startShortcutPath2 = Path.Combine(installDir, startShortcut);
+                string installShortcutPath = Path.Combine(installDir, startShortcut);
                 // The start shortcut is copied into the install directory before the desktop copy
                 // is deleted; overwrite is true so a repeat run does not fail.
-                File.Copy(startShortcutPath, startShortcutPath2, true);
+                File.Copy(startShortcutPath, installShortcutPath, true);
                 File.Delete(startShortcutPath);
             }
             catch (Exception ex)
